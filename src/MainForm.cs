@@ -1,0 +1,796 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Windows.Forms;
+using System.Xml.Serialization;
+using System.Runtime.InteropServices;
+using System.Media;
+using System.ComponentModel;
+
+namespace MIDISynth
+{
+    public partial class MainForm : Form
+    {
+        private Button BtnExit;
+
+        private Button btnCancel;
+
+        private MenuStrip menuStrip1;
+
+        private Bitmap bitmap;
+
+        private ToolStripMenuItem fileToolStripMenuItem;
+
+        private ToolStripMenuItem openToolStripMenuItem;
+
+        private ToolStripMenuItem sampleRateToolStripMenuItem;
+
+        private ToolStripMenuItem toolStripMenuItem11025;
+
+        private ToolStripMenuItem toolStripMenuItem22050;
+
+        private ToolStripMenuItem toolStripMenuItem44100;
+
+        private ToolStripMenuItem toolStripMenuItem48000;
+
+        private ToolStripMenuItem envelopeToolStripMenuItem;
+
+        private ToolStripMenuItem ambianceToolStripMenuItem;
+
+        private ToolStripMenuItem aboutToolStripMenuItem;
+
+        private ToolStripMenuItem loggingToolStripMenuItem;
+
+        private ToolStripMenuItem verboseToolStripMenuItem;
+
+        private BackgroundWorker backgroundWorker1;
+
+        private OpenFileDialog openFileDialog1;
+
+        private ProgressBar progressBar1;
+
+        private TextBox textBoxStatus;
+
+        private PictureBox pictureBox1;
+
+        protected string sCurStatus;
+
+        protected byte[] rgbValues;
+
+        protected unsafe MIDIComposer *pMIDIComposer;
+        
+        protected unsafe StereoDelay *pStereoDelay;
+
+        protected unsafe ScriptMaker *pScriptMaker;
+
+        protected int nSampleRate;
+
+        protected bool bThreadLive;
+
+        protected bool bVerboseMode;
+
+        protected bool bMakeScript;
+
+        protected bool bAmbianceBypassed;
+
+        protected bool bImageToggle;
+
+        private ToolStripMenuItem toolStripMenuItem8000;
+
+        private ToolStripMenuItem selectScriptFilesToolStripMenuItem;
+
+        private ToolStripMenuItem makeScriptToolStripMenuItem;
+
+        private ToolStripMenuItem bypassToolStripMenuItem;
+
+        private ToolStripMenuItem configureToolStripMenuItem;
+
+        private ToolStripMenuItem playToolStripMenuItem;
+
+        private OpenFileDialog openFileDialog2;
+
+        private ToolStripMenuItem tuningToolStripMenuItem;
+
+        private ToolStripMenuItem loadAlternativeTuningsToolStripMenuItem;
+
+        private System.ComponentModel.Container components;
+
+        private void DisposeComponents()
+        {
+            if (components != null)
+            {
+                components.Dispose();
+            }
+        }
+
+        private void InitializeComponent()
+        {
+            ComponentResourceManager resources = new ComponentResourceManager(typeof(MainForm));
+            this.BtnExit = new Button();
+            this.btnCancel = new Button();
+            this.menuStrip1 = new MenuStrip();
+            this.fileToolStripMenuItem = new ToolStripMenuItem();
+            this.openToolStripMenuItem = new ToolStripMenuItem();
+            this.selectScriptFilesToolStripMenuItem = new ToolStripMenuItem();
+            this.sampleRateToolStripMenuItem = new ToolStripMenuItem();
+            this.toolStripMenuItem8000 = new ToolStripMenuItem();
+            this.toolStripMenuItem11025 = new ToolStripMenuItem();
+            this.toolStripMenuItem22050 = new ToolStripMenuItem();
+            this.toolStripMenuItem44100 = new ToolStripMenuItem();
+            this.toolStripMenuItem48000 = new ToolStripMenuItem();
+            this.envelopeToolStripMenuItem = new ToolStripMenuItem();
+            this.ambianceToolStripMenuItem = new ToolStripMenuItem();
+            this.configureToolStripMenuItem = new ToolStripMenuItem();
+            this.bypassToolStripMenuItem = new ToolStripMenuItem();
+            this.playToolStripMenuItem = new ToolStripMenuItem();
+            this.loggingToolStripMenuItem = new ToolStripMenuItem();
+            this.verboseToolStripMenuItem = new ToolStripMenuItem();
+            this.makeScriptToolStripMenuItem = new ToolStripMenuItem();
+            this.tuningToolStripMenuItem = new ToolStripMenuItem();
+            this.loadAlternativeTuningsToolStripMenuItem = new ToolStripMenuItem();
+            this.aboutToolStripMenuItem = new ToolStripMenuItem();
+            this.openFileDialog1 = new OpenFileDialog();
+            this.backgroundWorker1 = new BackgroundWorker();
+            this.progressBar1 = new ProgressBar();
+            this.textBoxStatus = new TextBox();
+            this.pictureBox1 = new PictureBox();
+            this.openFileDialog2 = new OpenFileDialog();
+            this.menuStrip1.SuspendLayout();
+            ((ISupportInitialize)(this.pictureBox1)).BeginInit();
+            this.SuspendLayout();
+            // 
+            // BtnExit
+            // 
+            this.BtnExit.Location = new Point(463, 201);
+            this.BtnExit.Name = "BtnExit";
+            this.BtnExit.Size = new Size(75, 23);
+            this.BtnExit.TabIndex = 0;
+            this.BtnExit.Text = "Exit";
+            this.BtnExit.UseVisualStyleBackColor = true;
+            this.BtnExit.Click += new EventHandler(this.buttonExit_Click);
+            // 
+            // btnCancel
+            // 
+            this.btnCancel.Enabled = false;
+            this.btnCancel.Location = new Point(0, 201);
+            this.btnCancel.Name = "btnCancel";
+            this.btnCancel.Size = new Size(115, 23);
+            this.btnCancel.TabIndex = 1;
+            this.btnCancel.Text = "Cancel operation...";
+            this.btnCancel.UseVisualStyleBackColor = true;
+            this.btnCancel.Click += new EventHandler(this.button1_Click);
+            // 
+            // menuStrip1
+            // 
+            this.menuStrip1.Items.AddRange(new ToolStripItem[] {
+                this.fileToolStripMenuItem,
+                this.sampleRateToolStripMenuItem,
+                this.envelopeToolStripMenuItem,
+                this.ambianceToolStripMenuItem,
+                this.playToolStripMenuItem,
+                this.tuningToolStripMenuItem,
+                this.loggingToolStripMenuItem,
+                this.aboutToolStripMenuItem});
+            this.menuStrip1.Location = new Point(0, 0);
+            this.menuStrip1.Name = "menuStrip1";
+            this.menuStrip1.Size = new Size(538, 24);
+            this.menuStrip1.Stretch = false;
+            this.menuStrip1.TabIndex = 2;
+            this.menuStrip1.Text = "menuStrip1";
+            // 
+            // fileToolStripMenuItem
+            // 
+            this.fileToolStripMenuItem.DropDownItems.AddRange(new ToolStripItem[] {
+                this.openToolStripMenuItem,
+                this.selectScriptFilesToolStripMenuItem});
+            this.fileToolStripMenuItem.Name = "fileToolStripMenuItem";
+            this.fileToolStripMenuItem.Size = new Size(37, 20);
+            this.fileToolStripMenuItem.Text = "&File";
+            // 
+            // openToolStripMenuItem
+            // 
+            this.openToolStripMenuItem.Name = "openToolStripMenuItem";
+            this.openToolStripMenuItem.Size = new Size(171, 22);
+            this.openToolStripMenuItem.Text = "&Select MIDI files...";
+            this.openToolStripMenuItem.Click += new EventHandler(this.openToolStripMenuItem_Click);
+            // 
+            // selectScriptFilesToolStripMenuItem
+            // 
+            this.selectScriptFilesToolStripMenuItem.Name = "selectScriptFilesToolStripMenuItem";
+            this.selectScriptFilesToolStripMenuItem.Size = new Size(171, 22);
+            this.selectScriptFilesToolStripMenuItem.Text = "S&elect Script files...";
+            this.selectScriptFilesToolStripMenuItem.Click += new EventHandler(this.selectScriptFilesToolStripMenuItem_Click);
+            // 
+            // sampleRateToolStripMenuItem
+            // 
+            this.sampleRateToolStripMenuItem.DropDownItems.AddRange(new ToolStripItem[] {
+                this.toolStripMenuItem8000,
+                this.toolStripMenuItem11025,
+                this.toolStripMenuItem22050,
+                this.toolStripMenuItem44100,
+                this.toolStripMenuItem48000});
+            this.sampleRateToolStripMenuItem.Name = "sampleRateToolStripMenuItem";
+            this.sampleRateToolStripMenuItem.Size = new Size(81, 20);
+            this.sampleRateToolStripMenuItem.Text = "&Sample rate";
+            // 
+            // toolStripMenuItem8000
+            // 
+            this.toolStripMenuItem8000.Name = "toolStripMenuItem8000";
+            this.toolStripMenuItem8000.Size = new Size(104, 22);
+            this.toolStripMenuItem8000.Text = "8000";
+            this.toolStripMenuItem8000.Click += new EventHandler(this.toolStripMenuItem8000_Click);
+            // 
+            // toolStripMenuItem11025
+            // 
+            this.toolStripMenuItem11025.Name = "toolStripMenuItem11025";
+            this.toolStripMenuItem11025.Size = new Size(104, 22);
+            this.toolStripMenuItem11025.Text = "11025";
+            this.toolStripMenuItem11025.Click += new EventHandler(this.toolStripMenuItem11025_Click);
+            // 
+            // toolStripMenuItem22050
+            // 
+            this.toolStripMenuItem22050.Name = "toolStripMenuItem22050";
+            this.toolStripMenuItem22050.Size = new Size(104, 22);
+            this.toolStripMenuItem22050.Text = "22050";
+            this.toolStripMenuItem22050.Click += new EventHandler(this.toolStripMenuItem22050_Click);
+            // 
+            // toolStripMenuItem44100
+            // 
+            this.toolStripMenuItem44100.Name = "toolStripMenuItem44100";
+            this.toolStripMenuItem44100.Size = new Size(104, 22);
+            this.toolStripMenuItem44100.Text = "44100";
+            this.toolStripMenuItem44100.Click += new EventHandler(this.toolStripMenuItem44100_Click);
+            // 
+            // toolStripMenuItem48000
+            // 
+            this.toolStripMenuItem48000.Name = "toolStripMenuItem48000";
+            this.toolStripMenuItem48000.Size = new Size(104, 22);
+            this.toolStripMenuItem48000.Text = "48000";
+            this.toolStripMenuItem48000.Click += new EventHandler(this.toolStripMenuItem48000_Click);
+            // 
+            // envelopeToolStripMenuItem
+            // 
+            this.envelopeToolStripMenuItem.Name = "envelopeToolStripMenuItem";
+            this.envelopeToolStripMenuItem.Size = new Size(67, 20);
+            this.envelopeToolStripMenuItem.Text = "&Envelope";
+            this.envelopeToolStripMenuItem.Click += new EventHandler(this.envelopeToolStripMenuItem_Click);
+            // 
+            // ambianceToolStripMenuItem
+            // 
+            this.ambianceToolStripMenuItem.DropDownItems.AddRange(new ToolStripItem[] {
+                this.configureToolStripMenuItem,
+                this.bypassToolStripMenuItem});
+            this.ambianceToolStripMenuItem.Name = "ambianceToolStripMenuItem";
+            this.ambianceToolStripMenuItem.Size = new Size(73, 20);
+            this.ambianceToolStripMenuItem.Text = "&Ambience";
+            // 
+            // configureToolStripMenuItem
+            // 
+            this.configureToolStripMenuItem.Name = "configureToolStripMenuItem";
+            this.configureToolStripMenuItem.Size = new Size(127, 22);
+            this.configureToolStripMenuItem.Text = "&Configure";
+            this.configureToolStripMenuItem.Click += new EventHandler(this.configureToolStripMenuItem_Click);
+            // 
+            // bypassToolStripMenuItem
+            // 
+            this.bypassToolStripMenuItem.Name = "bypassToolStripMenuItem";
+            this.bypassToolStripMenuItem.Size = new Size(127, 22);
+            this.bypassToolStripMenuItem.Text = "&Bypass";
+            this.bypassToolStripMenuItem.Click += new EventHandler(this.bypassToolStripMenuItem_Click);
+            // 
+            // playToolStripMenuItem
+            // 
+            this.playToolStripMenuItem.Name = "playToolStripMenuItem";
+            this.playToolStripMenuItem.Size = new Size(41, 20);
+            this.playToolStripMenuItem.Text = "&Play";
+            this.playToolStripMenuItem.Click += new EventHandler(this.playToolStripMenuItem_Click);
+            // 
+            // loggingToolStripMenuItem
+            // 
+            this.loggingToolStripMenuItem.DropDownItems.AddRange(new ToolStripItem[] {
+                this.verboseToolStripMenuItem,
+                this.makeScriptToolStripMenuItem});
+            this.loggingToolStripMenuItem.Name = "loggingToolStripMenuItem";
+            this.loggingToolStripMenuItem.Size = new Size(63, 20);
+            this.loggingToolStripMenuItem.Text = "&Logging";
+            // 
+            // verboseToolStripMenuItem
+            // 
+            this.verboseToolStripMenuItem.Name = "verboseToolStripMenuItem";
+            this.verboseToolStripMenuItem.Size = new Size(135, 22);
+            this.verboseToolStripMenuItem.Text = "&Verbose";
+            this.verboseToolStripMenuItem.Click += new EventHandler(this.verboseToolStripMenuItem_Click);
+            // 
+            // makeScriptToolStripMenuItem
+            // 
+            this.makeScriptToolStripMenuItem.Name = "makeScriptToolStripMenuItem";
+            this.makeScriptToolStripMenuItem.Size = new Size(135, 22);
+            this.makeScriptToolStripMenuItem.Text = "&Make script";
+            this.makeScriptToolStripMenuItem.Click += new EventHandler(this.makeScriptToolStripMenuItem_Click);
+            // 
+            // tuningToolStripMenuItem
+            // 
+            this.tuningToolStripMenuItem.DropDownItems.AddRange(new ToolStripItem[] {
+                this.loadAlternativeTuningsToolStripMenuItem});
+            this.tuningToolStripMenuItem.Name = "tuningToolStripMenuItem";
+            this.tuningToolStripMenuItem.Size = new Size(57, 20);
+            this.tuningToolStripMenuItem.Text = "&Tuning";
+            // 
+            // loadAlternativeTuningsToolStripMenuItem
+            // 
+            this.loadAlternativeTuningsToolStripMenuItem.Name = "loadAlternativeTuningsToolStripMenuItem";
+            this.loadAlternativeTuningsToolStripMenuItem.Size = new Size(201, 22);
+            this.loadAlternativeTuningsToolStripMenuItem.Text = "&Load alternative tunings";
+            this.loadAlternativeTuningsToolStripMenuItem.Click += new EventHandler(this.loadAlternativeTuningsToolStripMenuItem_Click);
+            // 
+            // aboutToolStripMenuItem
+            // 
+            this.aboutToolStripMenuItem.Name = "aboutToolStripMenuItem";
+            this.aboutToolStripMenuItem.Size = new Size(52, 20);
+            this.aboutToolStripMenuItem.Text = "A&bout";
+            this.aboutToolStripMenuItem.Click += new EventHandler(this.aboutToolStripMenuItem_Click);
+            // 
+            // openFileDialog1
+            // 
+            this.openFileDialog1.FileName = "openFileDialog1";
+            this.openFileDialog1.FileOk += new CancelEventHandler(this.openFileDialog1_FileOk);
+            // 
+            // progressBar1
+            // 
+            this.progressBar1.ForeColor = SystemColors.ScrollBar;
+            this.progressBar1.Location = new Point(0, 223);
+            this.progressBar1.Name = "progressBar1";
+            this.progressBar1.Size = new Size(538, 20);
+            this.progressBar1.Step = 1;
+            this.progressBar1.Style = ProgressBarStyle.Continuous;
+            this.progressBar1.TabIndex = 3;
+            // 
+            // textBoxStatus
+            // 
+            this.textBoxStatus.Cursor = Cursors.Arrow;
+            this.textBoxStatus.Location = new Point(0, 243);
+            this.textBoxStatus.Name = "textBoxStatus";
+            this.textBoxStatus.ReadOnly = true;
+            this.textBoxStatus.ShortcutsEnabled = false;
+            this.textBoxStatus.Size = new Size(538, 20);
+            this.textBoxStatus.TabIndex = 4;
+            this.textBoxStatus.TabStop = false;
+            this.textBoxStatus.WordWrap = false;
+            // 
+            // pictureBox1
+            // 
+            this.pictureBox1.Image = (Image)(resources.GetObject("pictureBox1.Image"));
+            this.pictureBox1.Location = new Point(14, 31);
+            this.pictureBox1.Name = "pictureBox1";
+            this.pictureBox1.Size = new Size(511, 168);
+            this.pictureBox1.TabIndex = 5;
+            this.pictureBox1.TabStop = false;
+            this.pictureBox1.Paint += new PaintEventHandler(this.pictureBox1_Paint);
+            // 
+            // openFileDialog2
+            // 
+            this.openFileDialog2.FileName = "openFileDialog2";
+            this.openFileDialog2.FileOk += new CancelEventHandler(this.openFileDialog2_FileOk);
+            // 
+            // MainForm
+            // 
+            this.AutoScaleDimensions = new SizeF(6F, 13F);
+            this.AutoScaleMode = AutoScaleMode.Font;
+            this.AutoSize = true;
+            this.ClientSize = new Size(538, 261);
+            this.Controls.Add(this.pictureBox1);
+            this.Controls.Add(this.textBoxStatus);
+            this.Controls.Add(this.progressBar1);
+            this.Controls.Add(this.btnCancel);
+            this.Controls.Add(this.BtnExit);
+            this.Controls.Add(this.menuStrip1);
+            this.FormBorderStyle = FormBorderStyle.FixedSingle;
+            this.Icon = (Icon)(resources.GetObject("$this.Icon"));
+            this.MainMenuStrip = this.menuStrip1;
+            this.MaximizeBox = false;
+            this.MinimizeBox = false;
+            this.Name = "MainForm";
+            this.Text = "MIDISynth";
+            this.FormClosing += new FormClosingEventHandler(this.MainForm_FormClosing);
+            this.menuStrip1.ResumeLayout(false);
+            this.menuStrip1.PerformLayout();
+            ((ISupportInitialize)(this.pictureBox1)).EndInit();
+            this.ResumeLayout(false);
+            this.PerformLayout();
+        }
+
+        private unsafe void PrepareBitmap()
+        {
+            // The same mutex must be held whenever the bitmap bytes or the toggle are touched, so
+            // the copy below cannot overlap another writer; the wait has no timeout.
+            Module1.WaitForSingleObject(Module1.hBitmapMutex, 4294967295u);
+            // Setting the toggle before the copy makes the Paint handler draw the bitmap and makes
+            // later progress reports go to DrawBitmap instead of the bar.
+            this.bImageToggle = true;
+
+            Rectangle rect = new Rectangle(0, 0, this.bitmap.Width, this.bitmap.Height);
+
+            BitmapData bmpData = this.bitmap.LockBits(rect, ImageLockMode.ReadWrite, this.bitmap.PixelFormat);
+
+            IntPtr ptr = bmpData.Scan0;
+
+            byte[] rgbValues1 = this.rgbValues;
+
+            // The whole of rgbValues is copied to Scan0, so its length must not exceed the locked
+            // buffer (stride times height) for the bitmap's pixel format.
+            Marshal.Copy(rgbValues1, 0, ptr, rgbValues1.Length);
+
+            // UnlockBits must run before the picture box paints, because DrawImage cannot use a
+            // bitmap that is still locked.
+            this.bitmap.UnlockBits(bmpData);
+
+            // Update forces the repaint now, while the mutex is still held, rather than whenever
+            // the message queue gets to it.
+            pictureBox1.Invalidate();
+            pictureBox1.Update();
+
+            // This release pairs with the wait above; any early return added between them would
+            // leave the mutex owned.
+            Module1.ReleaseMutex(Module1.hBitmapMutex);
+
+            GC.KeepAlive(this);
+        }
+
+        /// <summary>
+        /// Progress and cancellation must both be enabled, or ReportProgress and CancelAsync throw
+        /// InvalidOperationException.
+        /// </summary>
+        private void InitializeBackgroundWorker()
+        {
+            // Attach event handlers to the BackgroundWorker object.
+            backgroundWorker1.DoWork += new DoWorkEventHandler(backgroundWorker1_DoWork);
+            backgroundWorker1.RunWorkerCompleted += new RunWorkerCompletedEventHandler(backgroundWorker1_RunWorkerCompleted);
+            backgroundWorker1.WorkerReportsProgress = true;
+            backgroundWorker1.WorkerSupportsCancellation = true;
+            backgroundWorker1.ProgressChanged += new ProgressChangedEventHandler(backgroundWorker1_ProgressChanged);
+        }
+
+        /// <summary>
+        /// Progress values are multiplexed: 0 means a status text or bitmap refresh, 1 to 100 moves
+        /// the bar while no image is shown, and anything else goes to DrawBitmap.
+        /// </summary>
+        private void backgroundWorker1_ProgressChanged(object sender, ProgressChangedEventArgs e)
+        {
+            if (e.ProgressPercentage == 0)
+            {
+                // A non-empty sCurStatus wins over a bitmap refresh, so a report of 0 shows only
+                // one of the two; sCurStatus must not be null here.
+                if (this.sCurStatus.Length > 0)
+                {
+                    textBoxStatus.Text = sCurStatus;
+                }
+                else if (this.bImageToggle)
+                {
+                    PrepareBitmap();
+                }
+            }
+            else if (this.bImageToggle == false && e.ProgressPercentage <= 100)
+            {
+                // Values are limited to 100 here because ProgressBar.Value throws outside its 0 to
+                // 100 default range.
+                progressBar1.Value = e.ProgressPercentage;
+            }
+            else
+            {
+                DrawBitmap(e.ProgressPercentage);
+            }
+        }
+
+        /// <summary>
+        /// Changing the rate frees the composer and the delay line, so they are rebuilt at the new
+        /// rate before the next render. Choosing the current rate keeps both and only refreshes the
+        /// check marks.
+        /// </summary>
+        private unsafe void toolStripMenuItem8000_Click(object sender, EventArgs e)
+        {
+            if (this.nSampleRate != 8000)
+            {
+                MIDIComposer *composer = this.pMIDIComposer;
+                {
+                    if (composer != null)
+                    {
+                        MIDIComposer *__ptr = composer;
+
+                        // Destroy runs before delete so the object is torn down before its memory
+                        // is released; the field is cleared afterwards so a second change of rate
+                        // does not free it twice.
+                        Module1.DestroyMIDIComposer(__ptr);
+
+                        Module1.delete(__ptr, (uint)sizeof(MIDIComposer));
+                        this.pMIDIComposer = null;
+                    }
+
+                }
+
+                StereoDelay *stereoDelay = this.pStereoDelay;
+                {
+                    if (stereoDelay != null)
+                    {
+                        StereoDelay *__ptr = stereoDelay;
+                        Module1.DestroyStereoDelay(__ptr);
+                        Module1.delete(__ptr, (uint)sizeof(StereoDelay));
+                        this.pStereoDelay = null;
+                    }
+
+                }
+
+                this.nSampleRate = 8000;
+
+            }
+
+            // Exactly one rate item stays checked, whether or not the rate changed.
+            this.toolStripMenuItem8000.Checked = true;
+            this.toolStripMenuItem11025.Checked = false;
+            this.toolStripMenuItem22050.Checked = false;
+            this.toolStripMenuItem44100.Checked = false;
+            this.toolStripMenuItem48000.Checked = false;
+
+            // Keeps the form reachable until the native pointers taken from its fields are no
+            // longer used.
+            GC.KeepAlive(this);
+        }
+
+        /// <summary>
+        /// Same as the 8000 handler, for 11025.
+        /// </summary>
+        private unsafe void toolStripMenuItem11025_Click(object sender, EventArgs e)
+        {
+            if (this.nSampleRate != 11025)
+            {
+                MIDIComposer *composer = this.pMIDIComposer;
+                {
+                    if (composer != null)
+                    {
+                        MIDIComposer *__ptr = composer;
+
+                        Module1.DestroyMIDIComposer(__ptr);
+
+                        Module1.delete(__ptr, (uint)sizeof(MIDIComposer));
+                        this.pMIDIComposer = null;
+                    }
+
+                }
+
+                StereoDelay *stereoDelay = this.pStereoDelay;
+                {
+                    if (stereoDelay != null)
+                    {
+                        StereoDelay *__ptr = stereoDelay;
+                        Module1.DestroyStereoDelay(__ptr);
+                        Module1.delete(__ptr, (uint)sizeof(StereoDelay));
+                        this.pStereoDelay = null;
+                    }
+
+                }
+
+                this.nSampleRate = 11025;
+
+            }
+
+            this.toolStripMenuItem8000.Checked = false;
+            this.toolStripMenuItem22050.Checked = false;
+            this.toolStripMenuItem44100.Checked = false;
+            this.toolStripMenuItem48000.Checked = false;
+            this.toolStripMenuItem11025.Checked = true;
+
+            GC.KeepAlive(this);
+        }
+
+        /// <summary>
+        /// Same as the 8000 handler, for 22050.
+        /// </summary>
+        private unsafe void toolStripMenuItem22050_Click(object sender, EventArgs e)
+        {
+            if (this.nSampleRate != 22050)
+            {
+                MIDIComposer *composer = this.pMIDIComposer;
+                {
+                    if (composer != null)
+                    {
+                        MIDIComposer *__ptr = composer;
+
+                        Module1.DestroyMIDIComposer(__ptr);
+
+                        Module1.delete(__ptr, (uint)sizeof(MIDIComposer));
+                        this.pMIDIComposer = null;
+                    }
+
+                }
+
+                StereoDelay *stereoDelay = this.pStereoDelay;
+                {
+                    if (stereoDelay != null)
+                    {
+                        StereoDelay *__ptr = stereoDelay;
+
+                        Module1.DestroyStereoDelay(__ptr);
+
+                        Module1.delete(__ptr, (uint)sizeof(StereoDelay));
+                        this.pStereoDelay = null;
+                    }
+
+                }
+
+                this.nSampleRate = 22050;
+
+            }
+
+            this.toolStripMenuItem8000.Checked = false;
+            this.toolStripMenuItem11025.Checked = false;
+            this.toolStripMenuItem44100.Checked = false;
+            this.toolStripMenuItem48000.Checked = false;
+            this.toolStripMenuItem22050.Checked = true;
+
+            GC.KeepAlive(this);
+        }
+
+        /// <summary>
+        /// Same as the 8000 handler, for 44100.
+        /// </summary>
+        private unsafe void toolStripMenuItem44100_Click(object sender, EventArgs e)
+        {
+            if (this.nSampleRate != 44100)
+            {
+                MIDIComposer *composer = this.pMIDIComposer;
+                {
+                    if (composer != null)
+                    {
+                        MIDIComposer *__ptr = composer;
+
+                        Module1.DestroyMIDIComposer(__ptr);
+                        Module1.delete(__ptr, (uint)sizeof(MIDIComposer));
+
+                        this.pMIDIComposer = null;
+                    }
+
+                }
+
+                StereoDelay *stereoDelay = this.pStereoDelay;
+                {
+                    if (stereoDelay != null)
+                    {
+                        StereoDelay* __ptr = stereoDelay;
+                        Module1.DestroyStereoDelay(__ptr);
+                        Module1.delete(__ptr, (uint)sizeof(StereoDelay));
+
+                        this.pStereoDelay = null;
+                    }
+
+                }
+
+                this.nSampleRate = 44100;
+
+            }
+
+            this.toolStripMenuItem8000.Checked = false;
+            this.toolStripMenuItem11025.Checked = false;
+            this.toolStripMenuItem22050.Checked = false;
+            this.toolStripMenuItem48000.Checked = false;
+            this.toolStripMenuItem44100.Checked = true;
+
+            GC.KeepAlive(this);
+        }
+
+        /// <summary>
+        /// Same as the 8000 handler, for 48000.
+        /// </summary>
+        private unsafe void toolStripMenuItem48000_Click(object sender, EventArgs e)
+        {
+            if (this.nSampleRate != 48000)
+            {
+                MIDIComposer *composer = this.pMIDIComposer;
+                {
+                    if (composer != null)
+                    {
+                        MIDIComposer *__ptr = composer;
+                        Module1.DestroyMIDIComposer(__ptr);
+                        Module1.delete(__ptr, (uint)sizeof(MIDIComposer));
+                        this.pMIDIComposer = null;
+                    }
+
+                }
+
+                StereoDelay *stereoDelay = this.pStereoDelay;
+                {
+                    if (stereoDelay != null)
+                    {
+                        StereoDelay *__ptr = stereoDelay;
+                        Module1.DestroyStereoDelay(__ptr);
+                        Module1.delete(__ptr, (uint)sizeof(StereoDelay));
+                        this.pStereoDelay = null;
+                    }
+
+                }
+
+                this.nSampleRate = 48000;
+
+            }
+
+            this.toolStripMenuItem8000.Checked = false;
+            this.toolStripMenuItem11025.Checked = false;
+            this.toolStripMenuItem22050.Checked = false;
+            this.toolStripMenuItem44100.Checked = false;
+            this.toolStripMenuItem48000.Checked = true;
+
+            GC.KeepAlive(this);
+        }
+
+        private void aboutToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            using (FormAbout formAbout = new FormAbout())
+                formAbout.ShowDialog(this);
+        }
+
+        /// <summary>
+        /// The flag and the check mark are set from the same value so they cannot disagree.
+        /// </summary>
+        private void verboseToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            bool verboseChecked = !this.bVerboseMode;
+
+            this.bVerboseMode = verboseChecked;
+            this.verboseToolStripMenuItem.Checked = verboseChecked;
+        }
+
+        private void makeScriptToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            bool makeScriptChecked = !this.bMakeScript;
+
+            this.bMakeScript = makeScriptChecked;
+            this.makeScriptToolStripMenuItem.Checked = makeScriptChecked;
+        }
+
+        /// <summary>
+        /// Until the first PrepareBitmap call the bitmap is not drawn, and the picture box shows
+        /// its designer image.
+        /// </summary>
+        private void pictureBox1_Paint(object sender, PaintEventArgs e)
+        {
+            if (this.bImageToggle)
+            {
+                e.Graphics.DrawImage(bitmap, 0, 0);
+            }
+        }
+
+        /// <summary>
+        /// The toggled flag only records the choice; it does not touch pStereoDelay.
+        /// </summary>
+        private void bypassToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            bool bypassChecked = !this.bAmbianceBypassed;
+
+            this.bAmbianceBypassed = bypassChecked;
+            this.bypassToolStripMenuItem.Checked = bypassChecked;
+        }
+
+        /// <summary>
+        /// Components are disposed only on an explicit Dispose; the finally block makes sure the
+        /// base class still runs if that throws.
+        /// </summary>
+        protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        {
+            if (!disposing)
+            {
+                base.Dispose(false);
+            }
+            else
+            {
+                try
+                {
+                    this.DisposeComponents();
+                }
+                finally
+                {
+                    base.Dispose(true);
+                }
+            }
+        }
+    }
+}

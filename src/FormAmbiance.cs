@@ -29,6 +29,65 @@ namespace MIDISynth
         private Button btnSaveConfiguration;
         private System.ComponentModel.Container components = null;
 
+        public FormAmbiance()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Puts a configuration into the controls through the setters, clamped into their ranges.
+        /// </summary>
+        public void SetConfiguration(AmbianceConfiguration configuration)
+        {
+            SetLeftDelayValue(Module1.Clamp(configuration.LeftDelay, numericUpDownLeftDelay));
+            SetRightDelayValue(Module1.Clamp(configuration.RightDelay, numericUpDownRightDelay));
+            SetFeedbackValue(Module1.Clamp(configuration.Feedback, numericUpDownFeedback));
+            SetMixValue(Module1.Clamp(configuration.Mix, numericUpDownMix));
+        }
+
+        public AmbianceConfiguration GetConfiguration()
+        {
+            AmbianceConfiguration configuration = new AmbianceConfiguration();
+
+            configuration.LeftDelay = GetLeftDelayValue();
+            configuration.RightDelay = GetRightDelayValue();
+            configuration.Feedback = GetFeedbackValue();
+            configuration.Mix = GetMixValue();
+            return configuration;
+        }
+
+        /// <summary>
+        /// Unsaved changes are offered for saving; the dialog closes with OK either way.
+        /// </summary>
+        void btnOk_Click(object sender, EventArgs e)
+        {
+            if (bConfigNeedsSaving
+                && MessageBox.Show(this, "Save the changed ambience configuration?", Text, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
+            {
+                btnSaveConfiguration_Click(sender, e);
+            }
+        }
+
+        void btnSaveConfiguration_Click(object sender, EventArgs e)
+        {
+            Module1.SaveConfiguration(AmbianceConfiguration.FileName, GetConfiguration());
+            bConfigNeedsSaving = false;
+        }
+
+        /// <summary>
+        /// With nothing saved, the values stay as they are.
+        /// </summary>
+        void btnLoadConfiguration_Click(object sender, EventArgs e)
+        {
+            AmbianceConfiguration configuration = Module1.LoadConfiguration<AmbianceConfiguration>(AmbianceConfiguration.FileName);
+
+            if (configuration != null)
+            {
+                SetConfiguration(configuration);
+                bConfigNeedsSaving = false;
+            }
+        }
+
         void DisposeComponents()
         {
             System.ComponentModel.Container container;

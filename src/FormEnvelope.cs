@@ -14,6 +14,79 @@ namespace MIDISynth
 		protected bool bValueChanged = false;
 		protected bool bConfigNeedsSaving = false;
 
+		public FormEnvelope()
+		{
+			InitializeComponent();
+		}
+
+		/// <summary>
+		/// Puts a configuration into the controls through the setters, clamped into their ranges.
+		/// </summary>
+		public void SetConfiguration(EnvelopeConfiguration configuration)
+		{
+			SetAttackValue(Module1.Clamp(configuration.Attack, this.numericUpDownAttack));
+			SetDecayValue(Module1.Clamp(configuration.Decay, this.numericUpDownDecay));
+			SetDynamicRange(Module1.Clamp(configuration.DynamicRange, this.numericUpDownDynamicRange));
+			Set1stHarmonic_dB(Module1.Clamp(configuration.Harmonic1_dB, this.numericUpDown1stHarmonic_dB));
+			Set2ndtHarmonic_dB(Module1.Clamp(configuration.Harmonic2_dB, this.numericUpDown2ndHarmonic_dB));
+			Set3rdHarmonic_dB(Module1.Clamp(configuration.Harmonic3_dB, this.numericUpDown3rdHarmonic_dB));
+			Set4thHarmonic_dB(Module1.Clamp(configuration.Harmonic4_dB, this.numericUpDown4thHarmonic_dB));
+			Set5thHarmonic_dB(Module1.Clamp(configuration.Harmonic5_dB, this.numericUpDown5thHarmonic_dB));
+			Set6thHarmonic_dB(Module1.Clamp(configuration.Harmonic6_dB, this.numericUpDown6thHarmonic_dB));
+		}
+
+
+		public EnvelopeConfiguration GetConfiguration()
+		{
+			EnvelopeConfiguration configuration = new EnvelopeConfiguration();
+
+			configuration.Attack = GetAttackValue();
+			configuration.Decay = GetDecayValue();
+			configuration.DynamicRange = GetDynamicRange();
+			configuration.Harmonic1_dB = Get1stHarmonic_dB();
+			configuration.Harmonic2_dB = Get2ndHarmonic_dB();
+			configuration.Harmonic3_dB = Get3rdHarmonic_dB();
+			configuration.Harmonic4_dB = Get4thHarmonic_dB();
+			configuration.Harmonic5_dB = Get5thHarmonic_dB();
+			configuration.Harmonic6_dB = Get6thHarmonic_dB();
+			return configuration;
+		}
+
+
+		/// <summary>
+		/// Unsaved changes are offered for saving; the dialog closes with OK either way.
+		/// </summary>
+		private void btnOk_Click(object sender, EventArgs e)
+		{
+			if (this.bConfigNeedsSaving
+				&& MessageBox.Show(this, "Save the changed envelope configuration?", this.Text, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
+			{
+				btnSaveConfiguration_Click(sender, e);
+			}
+		}
+
+
+		private void btnSaveConfiguration_Click(object sender, EventArgs e)
+		{
+			Module1.SaveConfiguration(EnvelopeConfiguration.FileName, GetConfiguration());
+			this.bConfigNeedsSaving = false;
+		}
+
+
+		/// <summary>
+		/// With nothing saved, the values stay as they are.
+		/// </summary>
+		private void btnLoadConfiguration_Click(object sender, EventArgs e)
+		{
+			EnvelopeConfiguration configuration = Module1.LoadConfiguration<EnvelopeConfiguration>(EnvelopeConfiguration.FileName);
+
+			if (configuration != null)
+			{
+				SetConfiguration(configuration);
+				this.bConfigNeedsSaving = false;
+			}
+		}
+
 		/// <summary>
 		/// Call this after loading values through the setters. Each setter that actually changes a
 		/// value raises ValueChanged, which sets both flags again.

@@ -88,6 +88,11 @@ namespace MIDISynth
         {
             btnPlay.Enabled = true;
         }
+        private void btnLoad_Click(object sender, EventArgs e)
+        {
+            openFileDialog1.Filter = "Wave files (*.wav)|*.wav";
+            openFileDialog1.ShowDialog(this);
+        }
         private void openFileDialog1_FileOk(object sender, CancelEventArgs e)
         {
 

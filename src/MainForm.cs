@@ -97,6 +97,45 @@ namespace MIDISynth
 
         private System.ComponentModel.Container components;
 
+        protected EnvelopeConfiguration envelope;
+
+        protected AmbianceConfiguration ambiance;
+
+        protected double[] dTuningCents = new double[12];
+
+        protected bool bCloseRequested;
+
+        public MainForm()
+        {
+            InitializeComponent();
+            InitializeBackgroundWorker();
+
+            // Mono's libgdiplus draws nothing of a 24-bit bitmap that covers a whole borderless
+            // picture box, so the box gets a border and the bitmap its client size.
+            this.pictureBox1.BorderStyle = BorderStyle.FixedSingle;
+            this.bitmap = new Bitmap(pictureBox1.ClientSize.Width, pictureBox1.ClientSize.Height, PixelFormat.Format24bppRgb);
+            BitmapData bmpData = this.bitmap.LockBits(new Rectangle(0, 0, this.bitmap.Width, this.bitmap.Height), ImageLockMode.ReadOnly, this.bitmap.PixelFormat);
+            this.rgbValues = new byte[Math.Abs(bmpData.Stride) * this.bitmap.Height];
+            this.bitmap.UnlockBits(bmpData);
+
+            this.sCurStatus = "";
+            this.nSampleRate = 44100;
+            this.toolStripMenuItem44100.Checked = true;
+
+            // The saved configurations, else the defaults, pass through the dialogs, which bring
+            // them into the controls' ranges.
+            using (FormEnvelope formEnvelope = new FormEnvelope())
+            {
+                formEnvelope.SetConfiguration(Module1.LoadConfiguration<EnvelopeConfiguration>(EnvelopeConfiguration.FileName) ?? new EnvelopeConfiguration());
+                this.envelope = formEnvelope.GetConfiguration();
+            }
+            using (FormAmbiance formAmbiance = new FormAmbiance())
+            {
+                formAmbiance.SetConfiguration(Module1.LoadConfiguration<AmbianceConfiguration>(AmbianceConfiguration.FileName) ?? new AmbianceConfiguration());
+                this.ambiance = formAmbiance.GetConfiguration();
+            }
+        }
+
         private void DisposeComponents()
         {
             if (components != null)
@@ -768,6 +807,369 @@ namespace MIDISynth
 
             this.bAmbianceBypassed = bypassChecked;
             this.bypassToolStripMenuItem.Checked = bypassChecked;
+        }
+
+        private void buttonExit_Click(object sender, EventArgs e)
+        {
+            this.Close();
+        }
+
+        /// <summary>
+        /// Cancel operation: the worker sees the request between notes and leaves no .wav behind.
+        /// </summary>
+        private void button1_Click(object sender, EventArgs e)
+        {
+            this.backgroundWorker1.CancelAsync();
+        }
+
+        private void openToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            this.openFileDialog1.Filter = "MIDI files (*.mid;*.midi)|*.mid;*.midi";
+            this.openFileDialog1.Multiselect = true;
+            this.openFileDialog1.FileName = "";
+            this.openFileDialog1.ShowDialog(this);
+        }
+
+        private void openFileDialog1_FileOk(object sender, CancelEventArgs e)
+        {
+            StartRender(this.openFileDialog1.FileNames);
+        }
+
+        private void selectScriptFilesToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            this.openFileDialog2.Filter = "Script files (*.script)|*.script";
+            this.openFileDialog2.Multiselect = true;
+            this.openFileDialog2.FileName = "";
+            this.openFileDialog2.ShowDialog(this);
+        }
+
+        private void openFileDialog2_FileOk(object sender, CancelEventArgs e)
+        {
+            StartRender(this.openFileDialog2.FileNames);
+        }
+
+        /// <summary>
+        /// While the worker runs, the menus that change settings stay disabled, so nothing frees the
+        /// composer or the delay under it.
+        /// </summary>
+        private void StartRender(string[] sFileNames)
+        {
+            this.bThreadLive = true;
+            this.btnCancel.Enabled = true;
+            EnableSettingsMenus(false);
+            this.backgroundWorker1.RunWorkerAsync(sFileNames);
+        }
+
+        private void EnableSettingsMenus(bool bEnabled)
+        {
+            this.fileToolStripMenuItem.Enabled = bEnabled;
+            this.sampleRateToolStripMenuItem.Enabled = bEnabled;
+            this.envelopeToolStripMenuItem.Enabled = bEnabled;
+            this.ambianceToolStripMenuItem.Enabled = bEnabled;
+            this.tuningToolStripMenuItem.Enabled = bEnabled;
+            this.loggingToolStripMenuItem.Enabled = bEnabled;
+        }
+
+        private unsafe void backgroundWorker1_DoWork(object sender, DoWorkEventArgs e)
+        {
+            string[] sFileNames = (string[])e.Argument;
+            List<string> failures = new List<string>();
+
+            if (this.pMIDIComposer == null)
+            {
+                this.pMIDIComposer = (MIDIComposer*)Module1.@new((uint)sizeof(MIDIComposer));
+                Module1.CreateMIDIComposer(this.pMIDIComposer, this.nSampleRate, this.envelope, this.dTuningCents);
+            }
+            if (this.pStereoDelay == null)
+            {
+                this.pStereoDelay = (StereoDelay*)Module1.@new((uint)sizeof(StereoDelay));
+                Module1.CreateStereoDelay(this.pStereoDelay, this.nSampleRate, this.ambiance);
+            }
+            if (this.bMakeScript && this.pScriptMaker == null)
+            {
+                this.pScriptMaker = (ScriptMaker*)Module1.@new((uint)sizeof(ScriptMaker));
+                Module1.CreateScriptMaker(this.pScriptMaker);
+            }
+
+            foreach (string sFileName in sFileNames)
+            {
+                if (this.backgroundWorker1.CancellationPending || !RenderFile(sFileName, failures))
+                {
+                    e.Cancel = true;
+                    return;
+                }
+            }
+            e.Result = string.Format("Done: rendered {0} of {1} files.", sFileNames.Length - failures.Count, sFileNames.Length)
+                + string.Concat(failures.ConvertAll(sFailure => " " + sFailure));
+        }
+
+        /// <summary>
+        /// Renders a MIDI file, or a script, to a .wav beside it. An unreadable file adds its error
+        /// to failures; false means the render was cancelled.
+        /// </summary>
+        private unsafe bool RenderFile(string sFileName, List<string> failures)
+        {
+            string sName = Path.GetFileName(sFileName);
+            string sWaveFileName = Path.ChangeExtension(sFileName, ".wav");
+            bool bScript = Path.GetExtension(sFileName).Equals(".script", StringComparison.OrdinalIgnoreCase);
+            StreamWriter log = this.bVerboseMode ? new StreamWriter(Path.ChangeExtension(sFileName, ".log")) : null;
+            MIDIComposer* pComposer = this.pMIDIComposer;
+
+            try
+            {
+                ReportStatus("Reading " + sName);
+                if (bScript)
+                {
+                    pComposer->ReadScriptFile(sFileName, log);
+                }
+                else
+                {
+                    pComposer->ReadMIDIFile(sFileName, log);
+                }
+                this.backgroundWorker1.ReportProgress(100);
+
+                Module1.WaitForSingleObject(Module1.hBitmapMutex, Module1.INFINITE);
+                fixed (byte* pBits = this.rgbValues)
+                {
+                    int nHeight = this.pictureBox1.ClientSize.Height;
+
+                    pComposer->DrawNotes(pBits, this.pictureBox1.ClientSize.Width, nHeight, this.rgbValues.Length / nHeight);
+                }
+                Module1.ReleaseMutex(Module1.hBitmapMutex);
+                this.backgroundWorker1.ReportProgress(101);
+
+                ReportStatus("Rendering " + sName);
+                pComposer->BeginSynthesis();
+                for (int i = 0, nPercent = 0; i < pComposer->nNotes; i++)
+                {
+                    if (this.backgroundWorker1.CancellationPending)
+                    {
+                        return false;
+                    }
+                    pComposer->SynthesizeNote(i);
+                    if ((i + 1) * 100 / pComposer->nNotes > nPercent)
+                    {
+                        nPercent = (i + 1) * 100 / pComposer->nNotes;
+                        this.backgroundWorker1.ReportProgress(nPercent);
+                    }
+                }
+                if (!this.bAmbianceBypassed)
+                {
+                    this.pStereoDelay->Apply(pComposer->pLeft, pComposer->pRight, pComposer->nSamples);
+                }
+
+                ReportStatus("Writing " + Path.GetFileName(sWaveFileName));
+                pComposer->WriteWaveFile(sWaveFileName);
+                if (log != null)
+                {
+                    log.WriteLine("Wrote {0}: {1} samples at {2} Hz", sWaveFileName, pComposer->nSamples, this.nSampleRate);
+                }
+                if (this.bMakeScript && !bScript)
+                {
+                    this.pScriptMaker->Clear();
+                    for (int i = 0; i < pComposer->nNotes; i++)
+                    {
+                        MIDINote* pNote = pComposer->pNotes + i;
+
+                        this.pScriptMaker->AddNote((double)pNote->nStart / this.nSampleRate, (double)pNote->nLength / this.nSampleRate, pNote->nKey, pNote->nVelocity);
+                    }
+                    this.pScriptMaker->WriteFile(Path.ChangeExtension(sFileName, ".script"));
+                }
+            }
+            catch (Exception ex) when (ex is IOException || ex is InvalidDataException || ex is UnauthorizedAccessException)
+            {
+                failures.Add(sName + ": " + ex.Message);
+                ReportStatus(sName + ": " + ex.Message);
+            }
+            finally
+            {
+                if (log != null)
+                {
+                    log.Dispose();
+                }
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// ReportProgress only posts the report; the empty call through Invoke returns after the
+        /// form has handled it, so the status box has shown this text before the next replaces it.
+        /// </summary>
+        private void ReportStatus(string sStatus)
+        {
+            this.sCurStatus = sStatus;
+            this.backgroundWorker1.ReportProgress(0);
+            this.Invoke(new MethodInvoker(delegate { }));
+        }
+
+        private void backgroundWorker1_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            if (e.Error != null)
+            {
+                this.textBoxStatus.Text = "Error: " + e.Error.Message;
+            }
+            else if (e.Cancelled)
+            {
+                this.textBoxStatus.Text = "Operation cancelled.";
+            }
+            else
+            {
+                this.textBoxStatus.Text = (string)e.Result;
+            }
+            this.bThreadLive = false;
+            this.btnCancel.Enabled = false;
+            EnableSettingsMenus(true);
+
+            if (this.bCloseRequested)
+            {
+                this.Close();
+            }
+        }
+
+        /// <summary>
+        /// Values above 100 bring up the notes that the worker has drawn; 1 to 100 first mark that
+        /// much of the render along the bottom of the picture.
+        /// </summary>
+        private void DrawBitmap(int nPercent)
+        {
+            if (nPercent <= 100)
+            {
+                int nStride = this.rgbValues.Length / this.bitmap.Height;
+                int nRight = nPercent * this.bitmap.Width / 100;
+
+                Module1.WaitForSingleObject(Module1.hBitmapMutex, Module1.INFINITE);
+                for (int y = this.bitmap.Height - 4; y < this.bitmap.Height; y++)
+                {
+                    for (int x = 0; x < nRight; x++)
+                    {
+                        this.rgbValues[y * nStride + 3 * x] = 0x20;
+                        this.rgbValues[y * nStride + 3 * x + 1] = 0x20;
+                        this.rgbValues[y * nStride + 3 * x + 2] = 0xD0;
+                    }
+                }
+                Module1.ReleaseMutex(Module1.hBitmapMutex);
+            }
+            PrepareBitmap();
+        }
+
+        /// <summary>
+        /// The menu opens the dialog with the settings that renders use; Ok with a change frees
+        /// the composer so that the next render rebuilds it with the new ones.
+        /// </summary>
+        private void envelopeToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            using (FormEnvelope formEnvelope = new FormEnvelope())
+            {
+                formEnvelope.SetConfiguration(this.envelope);
+                formEnvelope.ClearValueChanged();
+                if (formEnvelope.ShowDialog(this) == DialogResult.OK && formEnvelope.GetValueChanged())
+                {
+                    this.envelope = formEnvelope.GetConfiguration();
+                    FreeMIDIComposer();
+                }
+            }
+        }
+
+        private void configureToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            using (FormAmbiance formAmbiance = new FormAmbiance())
+            {
+                formAmbiance.SetConfiguration(this.ambiance);
+                formAmbiance.ClearValueChanged();
+                if (formAmbiance.ShowDialog(this) == DialogResult.OK && formAmbiance.GetValueChanged())
+                {
+                    this.ambiance = formAmbiance.GetConfiguration();
+                    FreeStereoDelay();
+                }
+            }
+        }
+
+        private void playToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            using (FormPlaySnd formPlaySnd = new FormPlaySnd())
+                formPlaySnd.ShowDialog(this);
+        }
+
+        /// <summary>
+        /// Tunings.txt, beside the program, gives for each pitch class from C to B its offset from
+        /// equal temperament in cents, one a line. The composer is rebuilt with them.
+        /// </summary>
+        private void loadAlternativeTuningsToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            string sFileName = Path.Combine(Module1.GetProgramFolder(), "Tunings.txt");
+
+            try
+            {
+                List<double> cents = new List<double>();
+
+                foreach (string sLine in File.ReadAllLines(sFileName))
+                {
+                    if (sLine.Trim().Length > 0)
+                    {
+                        cents.Add(double.Parse(sLine, System.Globalization.CultureInfo.InvariantCulture));
+                    }
+                }
+                if (cents.Count != 12)
+                {
+                    throw new InvalidDataException("it holds " + cents.Count + " offsets instead of 12");
+                }
+                this.dTuningCents = cents.ToArray();
+                FreeMIDIComposer();
+                this.loadAlternativeTuningsToolStripMenuItem.Checked = true;
+                this.textBoxStatus.Text = "Loaded the alternative tunings of " + sFileName;
+            }
+            catch (Exception ex) when (ex is IOException || ex is FormatException || ex is UnauthorizedAccessException)
+            {
+                this.textBoxStatus.Text = "Could not load " + sFileName + ": " + ex.Message;
+            }
+        }
+
+        /// <summary>
+        /// While a render runs, the window waits for the worker to stop and closes when it has; at
+        /// the close the native-style parts are freed.
+        /// </summary>
+        private void MainForm_FormClosing(object sender, FormClosingEventArgs e)
+        {
+            if (this.bThreadLive)
+            {
+                e.Cancel = true;
+                this.bCloseRequested = true;
+                this.backgroundWorker1.CancelAsync();
+                return;
+            }
+            FreeMIDIComposer();
+            FreeStereoDelay();
+            FreeScriptMaker();
+        }
+
+        private unsafe void FreeMIDIComposer()
+        {
+            if (this.pMIDIComposer != null)
+            {
+                Module1.DestroyMIDIComposer(this.pMIDIComposer);
+                Module1.delete(this.pMIDIComposer, (uint)sizeof(MIDIComposer));
+                this.pMIDIComposer = null;
+            }
+        }
+
+        private unsafe void FreeStereoDelay()
+        {
+            if (this.pStereoDelay != null)
+            {
+                Module1.DestroyStereoDelay(this.pStereoDelay);
+                Module1.delete(this.pStereoDelay, (uint)sizeof(StereoDelay));
+                this.pStereoDelay = null;
+            }
+        }
+
+        private unsafe void FreeScriptMaker()
+        {
+            if (this.pScriptMaker != null)
+            {
+                Module1.DestroyScriptMaker(this.pScriptMaker);
+                Module1.delete(this.pScriptMaker, (uint)sizeof(ScriptMaker));
+                this.pScriptMaker = null;
+            }
         }
 
         /// <summary>

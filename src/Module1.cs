@@ -115,11 +115,11 @@ namespace MIDISynth
         }
 
         /// <summary>
-        /// The folder of MIDISynth.exe, where the configuration files and Tunings.txt are.
+        /// The program's folder, where the configuration files and Tunings.txt are.
         /// </summary>
         public static string GetProgramFolder()
         {
-            return Path.GetDirectoryName(typeof(Module1).Assembly.Location);
+            return AppDomain.CurrentDomain.BaseDirectory;
         }
 
         public static void SaveConfiguration<T>(string sFileName, T configuration)

@@ -51,8 +51,8 @@ namespace MIDISynth
         public static void CreateMIDIComposer(MIDIComposer* pComposer, int nSampleRate, EnvelopeConfiguration envelope, double[] dTuningCents)
         {
             pComposer->nSampleRate = nSampleRate;
-            pComposer->nAttack = Math.Max(1, envelope.Attack * nSampleRate / 1000);
-            pComposer->nDecay = Math.Max(1, envelope.Decay * nSampleRate / 1000);
+            pComposer->nAttack = envelope.Attack * nSampleRate / 1000;
+            pComposer->nDecay = envelope.Decay * nSampleRate / 1000;
             pComposer->dDynamicRange = envelope.DynamicRange;
 
             int[] nHarmonics_dB = { envelope.Harmonic1_dB, envelope.Harmonic2_dB, envelope.Harmonic3_dB,
@@ -88,8 +88,8 @@ namespace MIDISynth
 
         public static void CreateStereoDelay(StereoDelay* pDelay, int nSampleRate, AmbianceConfiguration ambiance)
         {
-            pDelay->nLeftLength = Math.Max(1, ambiance.LeftDelay * nSampleRate / 1000);
-            pDelay->nRightLength = Math.Max(1, ambiance.RightDelay * nSampleRate / 1000);
+            pDelay->nLeftLength = ambiance.LeftDelay * nSampleRate / 1000;
+            pDelay->nRightLength = ambiance.RightDelay * nSampleRate / 1000;
             pDelay->pLeftLine = (float*)@new((uint)(pDelay->nLeftLength * sizeof(float)));
             pDelay->pRightLine = (float*)@new((uint)(pDelay->nRightLength * sizeof(float)));
             pDelay->fFeedback = ambiance.Feedback / 100.0f;
@@ -131,7 +131,7 @@ namespace MIDISynth
         }
 
         /// <summary>
-        /// Returns null when nothing readable is saved.
+        /// Returns null when nothing is saved.
         /// </summary>
         public static T LoadConfiguration<T>(string sFileName) where T : class
         {
@@ -141,16 +141,9 @@ namespace MIDISynth
             {
                 return null;
             }
-            try
+            using (StreamReader reader = new StreamReader(sPath))
             {
-                using (StreamReader reader = new StreamReader(sPath))
-                {
-                    return (T)new XmlSerializer(typeof(T)).Deserialize(reader);
-                }
-            }
-            catch (InvalidOperationException)
-            {
-                return null;
+                return (T)new XmlSerializer(typeof(T)).Deserialize(reader);
             }
         }
 

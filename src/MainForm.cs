@@ -978,8 +978,10 @@ namespace MIDISynth
             }
             catch (Exception ex) when (ex is IOException || ex is InvalidDataException || ex is UnauthorizedAccessException)
             {
-                failures.Add(sName + ": " + ex.Message);
-                ReportStatus(sName + ": " + ex.Message);
+                string sFailure = sName + ": " + ex.Message;
+
+                failures.Add(sFailure);
+                ReportStatus(sFailure);
             }
             finally
             {

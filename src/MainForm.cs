@@ -927,6 +927,9 @@ namespace MIDISynth
                     pComposer->ReadMIDIFile(sFileName, log);
                 }
                 this.backgroundWorker1.ReportProgress(100);
+                // The form handles the 100 before DrawNotes paints the new picture, so the
+                // progress line of this render starts empty.
+                this.Invoke(new MethodInvoker(delegate { }));
 
                 Module1.WaitForSingleObject(Module1.hBitmapMutex, Module1.INFINITE);
                 fixed (byte* pBits = this.rgbValues)

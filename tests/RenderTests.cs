@@ -1,5 +1,8 @@
+using System;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -64,6 +67,39 @@ namespace MIDISynth.Tests
                 UI.Render(form, "openFileDialog1", midi);
                 wave = new Wave(files.Path("two.wav"));
                 Assert.Equal(wave.Left, wave.Right);
+                UI.Run(() => form.Close());
+            }
+        }
+
+        [Fact]
+        public void ProgressLineOfEachRenderStartsEmpty()
+        {
+            using (Files files = new Files())
+            {
+                MainForm form = UI.NewMainForm();
+                string midi = files.TwoNotes();
+                UI.Render(form, "openFileDialog1", midi);
+
+                // A picture is shown now. The form is kept busy before the report that reading is
+                // done; when the new notes come up, no pixel of the bottom line has the progress colour.
+                int marked = -1;
+                ProgressChangedEventHandler handler = (sender, e) =>
+                {
+                    if (e.ProgressPercentage == 0 && UI.Get<string>(form, "sCurStatus").StartsWith("Reading"))
+                    {
+                        form.BeginInvoke(new Action(() => Thread.Sleep(500)));
+                    }
+                    else if (e.ProgressPercentage == 101)
+                    {
+                        byte[] rgb = UI.Get<byte[]>(form, "rgbValues");
+                        System.Drawing.Bitmap bitmap = UI.Get<System.Drawing.Bitmap>(form, "bitmap");
+                        int bottom = rgb.Length / bitmap.Height * (bitmap.Height - 1);
+                        marked = Enumerable.Range(0, bitmap.Width).Count(x => rgb[bottom + 3 * x] == 0x20 && rgb[bottom + 3 * x + 1] == 0x20 && rgb[bottom + 3 * x + 2] == 0xD0);
+                    }
+                };
+                UI.Run(() => UI.Get<BackgroundWorker>(form, "backgroundWorker1").ProgressChanged += handler);
+                Assert.Equal("Done: rendered 1 of 1 files.", UI.Render(form, "openFileDialog1", midi));
+                Assert.Equal(0, marked);
                 UI.Run(() => form.Close());
             }
         }

@@ -21,7 +21,7 @@ namespace MIDISynth
             InitializeComponent();
             bPlayingToggle = false;
             player = new SoundPlayer();
-            // Play stays disabled until the first background load finishes. This handler is what
+            // Play stays disabled until a background load succeeds. This handler is what
             // enables it.
             player.LoadCompleted += new AsyncCompletedEventHandler(player_LoadCompleted);
         }
@@ -30,6 +30,10 @@ namespace MIDISynth
             if (disposing && components != null)
             {
                 components.Dispose();
+            }
+            if (disposing)
+            {
+                player.Dispose();
             }
             base.Dispose(disposing);
         }
@@ -86,7 +90,11 @@ namespace MIDISynth
         #region Player code
         void player_LoadCompleted(object sender, AsyncCompletedEventArgs e)
         {
-            btnPlay.Enabled = true;
+            btnPlay.Enabled = e.Error == null;
+            if (e.Error != null)
+            {
+                MessageBox.Show(this, e.Error.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
         }
         private void btnLoad_Click(object sender, EventArgs e)
         {

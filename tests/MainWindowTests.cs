@@ -69,6 +69,12 @@ namespace MIDISynth.Tests
                 Assert.Equal("Stop", UI.Run(() => btnPlay.Text));
                 UI.Run(() => btnPlay.PerformClick());
                 Assert.Equal("Play", UI.Run(() => btnPlay.Text));
+
+                // The player reports a failed load (Mono's never does): Play is not offered, and the dialog says why.
+                UI.Run(() => play.BeginInvoke(new System.Action(() => UI.Call(play, "player_LoadCompleted", UI.Get<object>(play, "player"),
+                    new System.ComponentModel.AsyncCompletedEventArgs(new FileNotFoundException("Could not find gone.wav"), false, null)))));
+                UI.Answer("OK");
+                Assert.False(UI.Run(() => btnPlay.Enabled));
                 UI.Run(() => { play.Close(); form.Close(); });
             }
         }

@@ -28,7 +28,7 @@ namespace MIDISynth
 			SetDecayValue(Module1.Clamp(configuration.Decay, this.numericUpDownDecay));
 			SetDynamicRange(Module1.Clamp(configuration.DynamicRange, this.numericUpDownDynamicRange));
 			Set1stHarmonic_dB(Module1.Clamp(configuration.Harmonic1_dB, this.numericUpDown1stHarmonic_dB));
-			Set2ndtHarmonic_dB(Module1.Clamp(configuration.Harmonic2_dB, this.numericUpDown2ndHarmonic_dB));
+			Set2ndHarmonic_dB(Module1.Clamp(configuration.Harmonic2_dB, this.numericUpDown2ndHarmonic_dB));
 			Set3rdHarmonic_dB(Module1.Clamp(configuration.Harmonic3_dB, this.numericUpDown3rdHarmonic_dB));
 			Set4thHarmonic_dB(Module1.Clamp(configuration.Harmonic4_dB, this.numericUpDown4thHarmonic_dB));
 			Set5thHarmonic_dB(Module1.Clamp(configuration.Harmonic5_dB, this.numericUpDown5thHarmonic_dB));
@@ -168,7 +168,7 @@ namespace MIDISynth
 		}
 
 
-		public void Set2ndtHarmonic_dB(int value)
+		public void Set2ndHarmonic_dB(int value)
 		{
 			this.numericUpDown2ndHarmonic_dB.Value = (Decimal)value;
 		}

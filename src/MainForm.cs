@@ -199,7 +199,7 @@ namespace MIDISynth
             this.btnCancel.TabIndex = 1;
             this.btnCancel.Text = "Cancel operation...";
             this.btnCancel.UseVisualStyleBackColor = true;
-            this.btnCancel.Click += new EventHandler(this.button1_Click);
+            this.btnCancel.Click += new EventHandler(this.btnCancel_Click);
             // 
             // menuStrip1
             // 
@@ -817,7 +817,7 @@ namespace MIDISynth
         /// <summary>
         /// Cancel operation: the worker sees the request between notes and leaves no .wav behind.
         /// </summary>
-        private void button1_Click(object sender, EventArgs e)
+        private void btnCancel_Click(object sender, EventArgs e)
         {
             this.backgroundWorker1.CancelAsync();
         }

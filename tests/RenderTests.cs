@@ -133,7 +133,7 @@ namespace MIDISynth.Tests
                 Assert.True(UI.Run(() => UI.Get<Button>(form, "btnCancel").Enabled));
                 Assert.False(UI.Run(() => UI.Get<ToolStripMenuItem>(form, "sampleRateToolStripMenuItem").Enabled));
 
-                UI.Click(form, "button1_Click");
+                UI.Click(form, "btnCancel_Click");
                 Assert.Equal("Operation cancelled.", UI.WaitForRender(form));
                 Assert.False(File.Exists(files.Path("chord.wav")));
                 Assert.False(UI.Run(() => UI.Get<Button>(form, "btnCancel").Enabled));

@@ -35,7 +35,7 @@ namespace MIDISynth.Tests
                 {
                     dialog.SetDecayValue(1000);
                     dialog.Set1stHarmonic_dB(-90);
-                    dialog.Set2ndtHarmonic_dB(0);
+                    dialog.Set2ndHarmonic_dB(0);
                     UI.Get<Button>(dialog, "btnOk").BeginInvoke(new Action(UI.Get<Button>(dialog, "btnOk").PerformClick));
                 });
                 UI.Answer("No");

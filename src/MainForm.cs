@@ -444,7 +444,7 @@ namespace MIDISynth
         {
             // The same mutex must be held whenever the bitmap bytes or the toggle are touched, so
             // the copy below cannot overlap another writer; the wait has no timeout.
-            Module1.WaitForSingleObject(Module1.hBitmapMutex, 4294967295u);
+            Module1.WaitForSingleObject(Module1.hBitmapMutex, Module1.INFINITE);
             // Setting the toggle before the copy makes the Paint handler draw the bitmap and makes
             // later progress reports go to DrawBitmap instead of the bar.
             this.bImageToggle = true;
@@ -453,13 +453,9 @@ namespace MIDISynth
 
             BitmapData bmpData = this.bitmap.LockBits(rect, ImageLockMode.ReadWrite, this.bitmap.PixelFormat);
 
-            IntPtr ptr = bmpData.Scan0;
-
-            byte[] rgbValues1 = this.rgbValues;
-
             // The whole of rgbValues is copied to Scan0, so its length must not exceed the locked
             // buffer (stride times height) for the bitmap's pixel format.
-            Marshal.Copy(rgbValues1, 0, ptr, rgbValues1.Length);
+            Marshal.Copy(this.rgbValues, 0, bmpData.Scan0, this.rgbValues.Length);
 
             // UnlockBits must run before the picture box paints, because DrawImage cannot use a
             // bitmap that is still locked.
@@ -473,8 +469,6 @@ namespace MIDISynth
             // This release pairs with the wait above; any early return added between them would
             // leave the mutex owned.
             Module1.ReleaseMutex(Module1.hBitmapMutex);
-
-            GC.KeepAlive(this);
         }
 
         /// <summary>
@@ -531,37 +525,22 @@ namespace MIDISynth
         {
             if (this.nSampleRate != 8000)
             {
-                MIDIComposer *composer = this.pMIDIComposer;
+                if (this.pMIDIComposer != null)
                 {
-                    if (composer != null)
-                    {
-                        MIDIComposer *__ptr = composer;
-
-                        // Destroy runs before delete so the object is torn down before its memory
-                        // is released; the field is cleared afterwards so a second change of rate
-                        // does not free it twice.
-                        Module1.DestroyMIDIComposer(__ptr);
-
-                        Module1.delete(__ptr, (uint)sizeof(MIDIComposer));
-                        this.pMIDIComposer = null;
-                    }
-
+                    // Destroy runs before delete so the object is torn down before its memory
+                    // is released; the field is cleared afterwards so a second change of rate
+                    // does not free it twice.
+                    Module1.DestroyMIDIComposer(this.pMIDIComposer);
+                    Module1.delete(this.pMIDIComposer, (uint)sizeof(MIDIComposer));
+                    this.pMIDIComposer = null;
                 }
-
-                StereoDelay *stereoDelay = this.pStereoDelay;
+                if (this.pStereoDelay != null)
                 {
-                    if (stereoDelay != null)
-                    {
-                        StereoDelay *__ptr = stereoDelay;
-                        Module1.DestroyStereoDelay(__ptr);
-                        Module1.delete(__ptr, (uint)sizeof(StereoDelay));
-                        this.pStereoDelay = null;
-                    }
-
+                    Module1.DestroyStereoDelay(this.pStereoDelay);
+                    Module1.delete(this.pStereoDelay, (uint)sizeof(StereoDelay));
+                    this.pStereoDelay = null;
                 }
-
                 this.nSampleRate = 8000;
-
             }
 
             // Exactly one rate item stays checked, whether or not the rate changed.
@@ -570,10 +549,6 @@ namespace MIDISynth
             this.toolStripMenuItem22050.Checked = false;
             this.toolStripMenuItem44100.Checked = false;
             this.toolStripMenuItem48000.Checked = false;
-
-            // Keeps the form reachable until the native pointers taken from its fields are no
-            // longer used.
-            GC.KeepAlive(this);
         }
 
         /// <summary>
@@ -583,34 +558,19 @@ namespace MIDISynth
         {
             if (this.nSampleRate != 11025)
             {
-                MIDIComposer *composer = this.pMIDIComposer;
+                if (this.pMIDIComposer != null)
                 {
-                    if (composer != null)
-                    {
-                        MIDIComposer *__ptr = composer;
-
-                        Module1.DestroyMIDIComposer(__ptr);
-
-                        Module1.delete(__ptr, (uint)sizeof(MIDIComposer));
-                        this.pMIDIComposer = null;
-                    }
-
+                    Module1.DestroyMIDIComposer(this.pMIDIComposer);
+                    Module1.delete(this.pMIDIComposer, (uint)sizeof(MIDIComposer));
+                    this.pMIDIComposer = null;
                 }
-
-                StereoDelay *stereoDelay = this.pStereoDelay;
+                if (this.pStereoDelay != null)
                 {
-                    if (stereoDelay != null)
-                    {
-                        StereoDelay *__ptr = stereoDelay;
-                        Module1.DestroyStereoDelay(__ptr);
-                        Module1.delete(__ptr, (uint)sizeof(StereoDelay));
-                        this.pStereoDelay = null;
-                    }
-
+                    Module1.DestroyStereoDelay(this.pStereoDelay);
+                    Module1.delete(this.pStereoDelay, (uint)sizeof(StereoDelay));
+                    this.pStereoDelay = null;
                 }
-
                 this.nSampleRate = 11025;
-
             }
 
             this.toolStripMenuItem8000.Checked = false;
@@ -618,8 +578,6 @@ namespace MIDISynth
             this.toolStripMenuItem44100.Checked = false;
             this.toolStripMenuItem48000.Checked = false;
             this.toolStripMenuItem11025.Checked = true;
-
-            GC.KeepAlive(this);
         }
 
         /// <summary>
@@ -629,36 +587,19 @@ namespace MIDISynth
         {
             if (this.nSampleRate != 22050)
             {
-                MIDIComposer *composer = this.pMIDIComposer;
+                if (this.pMIDIComposer != null)
                 {
-                    if (composer != null)
-                    {
-                        MIDIComposer *__ptr = composer;
-
-                        Module1.DestroyMIDIComposer(__ptr);
-
-                        Module1.delete(__ptr, (uint)sizeof(MIDIComposer));
-                        this.pMIDIComposer = null;
-                    }
-
+                    Module1.DestroyMIDIComposer(this.pMIDIComposer);
+                    Module1.delete(this.pMIDIComposer, (uint)sizeof(MIDIComposer));
+                    this.pMIDIComposer = null;
                 }
-
-                StereoDelay *stereoDelay = this.pStereoDelay;
+                if (this.pStereoDelay != null)
                 {
-                    if (stereoDelay != null)
-                    {
-                        StereoDelay *__ptr = stereoDelay;
-
-                        Module1.DestroyStereoDelay(__ptr);
-
-                        Module1.delete(__ptr, (uint)sizeof(StereoDelay));
-                        this.pStereoDelay = null;
-                    }
-
+                    Module1.DestroyStereoDelay(this.pStereoDelay);
+                    Module1.delete(this.pStereoDelay, (uint)sizeof(StereoDelay));
+                    this.pStereoDelay = null;
                 }
-
                 this.nSampleRate = 22050;
-
             }
 
             this.toolStripMenuItem8000.Checked = false;
@@ -666,8 +607,6 @@ namespace MIDISynth
             this.toolStripMenuItem44100.Checked = false;
             this.toolStripMenuItem48000.Checked = false;
             this.toolStripMenuItem22050.Checked = true;
-
-            GC.KeepAlive(this);
         }
 
         /// <summary>
@@ -677,35 +616,19 @@ namespace MIDISynth
         {
             if (this.nSampleRate != 44100)
             {
-                MIDIComposer *composer = this.pMIDIComposer;
+                if (this.pMIDIComposer != null)
                 {
-                    if (composer != null)
-                    {
-                        MIDIComposer *__ptr = composer;
-
-                        Module1.DestroyMIDIComposer(__ptr);
-                        Module1.delete(__ptr, (uint)sizeof(MIDIComposer));
-
-                        this.pMIDIComposer = null;
-                    }
-
+                    Module1.DestroyMIDIComposer(this.pMIDIComposer);
+                    Module1.delete(this.pMIDIComposer, (uint)sizeof(MIDIComposer));
+                    this.pMIDIComposer = null;
                 }
-
-                StereoDelay *stereoDelay = this.pStereoDelay;
+                if (this.pStereoDelay != null)
                 {
-                    if (stereoDelay != null)
-                    {
-                        StereoDelay* __ptr = stereoDelay;
-                        Module1.DestroyStereoDelay(__ptr);
-                        Module1.delete(__ptr, (uint)sizeof(StereoDelay));
-
-                        this.pStereoDelay = null;
-                    }
-
+                    Module1.DestroyStereoDelay(this.pStereoDelay);
+                    Module1.delete(this.pStereoDelay, (uint)sizeof(StereoDelay));
+                    this.pStereoDelay = null;
                 }
-
                 this.nSampleRate = 44100;
-
             }
 
             this.toolStripMenuItem8000.Checked = false;
@@ -713,8 +636,6 @@ namespace MIDISynth
             this.toolStripMenuItem22050.Checked = false;
             this.toolStripMenuItem48000.Checked = false;
             this.toolStripMenuItem44100.Checked = true;
-
-            GC.KeepAlive(this);
         }
 
         /// <summary>
@@ -724,32 +645,19 @@ namespace MIDISynth
         {
             if (this.nSampleRate != 48000)
             {
-                MIDIComposer *composer = this.pMIDIComposer;
+                if (this.pMIDIComposer != null)
                 {
-                    if (composer != null)
-                    {
-                        MIDIComposer *__ptr = composer;
-                        Module1.DestroyMIDIComposer(__ptr);
-                        Module1.delete(__ptr, (uint)sizeof(MIDIComposer));
-                        this.pMIDIComposer = null;
-                    }
-
+                    Module1.DestroyMIDIComposer(this.pMIDIComposer);
+                    Module1.delete(this.pMIDIComposer, (uint)sizeof(MIDIComposer));
+                    this.pMIDIComposer = null;
                 }
-
-                StereoDelay *stereoDelay = this.pStereoDelay;
+                if (this.pStereoDelay != null)
                 {
-                    if (stereoDelay != null)
-                    {
-                        StereoDelay *__ptr = stereoDelay;
-                        Module1.DestroyStereoDelay(__ptr);
-                        Module1.delete(__ptr, (uint)sizeof(StereoDelay));
-                        this.pStereoDelay = null;
-                    }
-
+                    Module1.DestroyStereoDelay(this.pStereoDelay);
+                    Module1.delete(this.pStereoDelay, (uint)sizeof(StereoDelay));
+                    this.pStereoDelay = null;
                 }
-
                 this.nSampleRate = 48000;
-
             }
 
             this.toolStripMenuItem8000.Checked = false;
@@ -757,8 +665,6 @@ namespace MIDISynth
             this.toolStripMenuItem22050.Checked = false;
             this.toolStripMenuItem44100.Checked = false;
             this.toolStripMenuItem48000.Checked = true;
-
-            GC.KeepAlive(this);
         }
 
         private void aboutToolStripMenuItem_Click(object sender, EventArgs e)

@@ -36,11 +36,8 @@ namespace MIDISynth
 
         void DisposeComponents()
         {
-            System.ComponentModel.Container container;
-
-            container = components;
-            if (container != null)
-                container.Dispose();
+            if (components != null)
+                components.Dispose();
         }
 
         private void InitializeComponent()
@@ -142,9 +139,7 @@ namespace MIDISynth
         {
         }
 
-        [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-        protected override void Dispose([System.Runtime.InteropServices.MarshalAs(
-            System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing)
+        protected override void Dispose(bool disposing)
         {
             // Components are released only on an explicit dispose; the finally makes the base
             // dispose run even if releasing them throws.

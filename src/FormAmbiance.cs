@@ -90,11 +90,8 @@ namespace MIDISynth
 
         void DisposeComponents()
         {
-            System.ComponentModel.Container container;
-
-            container = components;
-            if (container != null)
-                container.Dispose();
+            if (components != null)
+                components.Dispose();
         }
 
         /// <summary>
@@ -412,9 +409,7 @@ namespace MIDISynth
             bConfigNeedsSaving = true;
         }
 
-        [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-        protected override void Dispose([System.Runtime.InteropServices.MarshalAs(
-            System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing)
+        protected override void Dispose(bool disposing)
         {
             if (disposing)
             {

@@ -1087,7 +1087,7 @@ namespace MIDISynth
         /// Components are disposed only on an explicit Dispose; the finally block makes sure the
         /// base class still runs if that throws.
         /// </summary>
-        protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        protected override void Dispose(bool disposing)
         {
             if (!disposing)
             {

@@ -304,10 +304,7 @@ namespace MIDISynth
         /// </summary>
         public void SetLeftDelayValue(int value)
         {
-            decimal v;
-
-            v = value;
-            numericUpDownLeftDelay.Value = v;
+            numericUpDownLeftDelay.Value = value;
         }
 
         /// <summary>
@@ -320,10 +317,7 @@ namespace MIDISynth
 
         public void SetRightDelayValue(int value)
         {
-            decimal v;
-
-            v = value;
-            numericUpDownRightDelay.Value = v;
+            numericUpDownRightDelay.Value = value;
         }
 
         public int GetRightDelayValue()
@@ -333,10 +327,7 @@ namespace MIDISynth
 
         public void SetFeedbackValue(int value)
         {
-            decimal v;
-
-            v = value;
-            numericUpDownFeedback.Value = v;
+            numericUpDownFeedback.Value = value;
         }
 
         public int GetFeedbackValue()
@@ -346,10 +337,7 @@ namespace MIDISynth
 
         public void SetMixValue(int value)
         {
-            decimal v;
-
-            v = value;
-            numericUpDownMix.Value = v;
+            numericUpDownMix.Value = value;
         }
 
         public int GetMixValue()
@@ -368,16 +356,11 @@ namespace MIDISynth
             int nRightDelayMilliseconds = 200;
             int nFeedbackPercent = 50;
             int nMixPercent = 30;
-            decimal ld, rd, fp, mp;
 
-            ld = nLeftDelayMilliseconds;
-            numericUpDownLeftDelay.Value = ld;
-            rd = nRightDelayMilliseconds;
-            numericUpDownRightDelay.Value = rd;
-            fp = nFeedbackPercent;
-            numericUpDownFeedback.Value = fp;
-            mp = nMixPercent;
-            numericUpDownMix.Value = mp;
+            numericUpDownLeftDelay.Value = nLeftDelayMilliseconds;
+            numericUpDownRightDelay.Value = nRightDelayMilliseconds;
+            numericUpDownFeedback.Value = nFeedbackPercent;
+            numericUpDownMix.Value = nMixPercent;
 
         }
 

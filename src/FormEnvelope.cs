@@ -115,7 +115,7 @@ namespace MIDISynth
 		/// </summary>
 		public void SetAttackValue(int value)
 		{
-			this.numericUpDownAttack.Value = (Decimal)value;
+			this.numericUpDownAttack.Value = value;
 		}
 
 
@@ -131,7 +131,7 @@ namespace MIDISynth
 		public void SetDecayValue(int value)
 		{
 			// Accepted range is 100..2000; other values throw.
-			this.numericUpDownDecay.Value = (Decimal)value;
+			this.numericUpDownDecay.Value = value;
 		}
 
 
@@ -144,7 +144,7 @@ namespace MIDISynth
 		public void SetDynamicRange(int value)
 		{
 			// Accepted range is 6..60; other values throw.
-			this.numericUpDownDynamicRange.Value = (Decimal)value;
+			this.numericUpDownDynamicRange.Value = value;
 		}
 
 
@@ -158,7 +158,7 @@ namespace MIDISynth
 		{
 			// Every harmonic control accepts -90..0 dB, so a positive gain throws. The same limit
 			// applies to the five setters below.
-			this.numericUpDown1stHarmonic_dB.Value = (Decimal)value;
+			this.numericUpDown1stHarmonic_dB.Value = value;
 		}
 
 
@@ -170,7 +170,7 @@ namespace MIDISynth
 
 		public void Set2ndHarmonic_dB(int value)
 		{
-			this.numericUpDown2ndHarmonic_dB.Value = (Decimal)value;
+			this.numericUpDown2ndHarmonic_dB.Value = value;
 		}
 
 
@@ -182,7 +182,7 @@ namespace MIDISynth
 
 		public void Set3rdHarmonic_dB(int value)
 		{
-			this.numericUpDown3rdHarmonic_dB.Value = (Decimal)value;
+			this.numericUpDown3rdHarmonic_dB.Value = value;
 		}
 
 
@@ -194,7 +194,7 @@ namespace MIDISynth
 
 		public void Set4thHarmonic_dB(int value)
 		{
-			this.numericUpDown4thHarmonic_dB.Value = (Decimal)value;
+			this.numericUpDown4thHarmonic_dB.Value = value;
 		}
 
 
@@ -206,7 +206,7 @@ namespace MIDISynth
 
 		public void Set5thHarmonic_dB(int value)
 		{
-			this.numericUpDown5thHarmonic_dB.Value = (Decimal)value;
+			this.numericUpDown5thHarmonic_dB.Value = value;
 		}
 
 
@@ -218,7 +218,7 @@ namespace MIDISynth
 
 		public void Set6thHarmonic_dB(int value)
 		{
-			this.numericUpDown6thHarmonic_dB.Value = (Decimal)value;
+			this.numericUpDown6thHarmonic_dB.Value = value;
 		}
 
 
@@ -245,16 +245,16 @@ namespace MIDISynth
 			int hDefaultValue6 = -15;
 
 			// Each default lies inside its control's range, so these assignments cannot throw.
-			this.numericUpDownAttack.Value = (Decimal)attackDefaultValue;
-			this.numericUpDownDecay.Value = (Decimal)decayDefaultValue;
-			this.numericUpDownDynamicRange.Value = (Decimal)dynamicRangeDefaultValue;
+			this.numericUpDownAttack.Value = attackDefaultValue;
+			this.numericUpDownDecay.Value = decayDefaultValue;
+			this.numericUpDownDynamicRange.Value = dynamicRangeDefaultValue;
 
-			this.numericUpDown1stHarmonic_dB.Value = (Decimal)hDefaultValue;
-			this.numericUpDown2ndHarmonic_dB.Value = (Decimal)hDefaultValue2;
-			this.numericUpDown3rdHarmonic_dB.Value = (Decimal)hDefaultValue3;
-			this.numericUpDown4thHarmonic_dB.Value = (Decimal)hDefaultValue4;
-			this.numericUpDown5thHarmonic_dB.Value = (Decimal)hDefaultValue5;
-			this.numericUpDown6thHarmonic_dB.Value = (Decimal)hDefaultValue6;
+			this.numericUpDown1stHarmonic_dB.Value = hDefaultValue;
+			this.numericUpDown2ndHarmonic_dB.Value = hDefaultValue2;
+			this.numericUpDown3rdHarmonic_dB.Value = hDefaultValue3;
+			this.numericUpDown4thHarmonic_dB.Value = hDefaultValue4;
+			this.numericUpDown5thHarmonic_dB.Value = hDefaultValue5;
+			this.numericUpDown6thHarmonic_dB.Value = hDefaultValue6;
 		}
 
 
